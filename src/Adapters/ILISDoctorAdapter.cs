@@ -1,5 +1,5 @@
-using ElmeRenLISv2.Common;
-using ElmeRenLISv2.Common.DTO;
+using CureMedLISv2.Common;
+using CureMedLISv2.Common.DTO;
 using FluentResults;
 
 namespace GARDENOR.LIS.AntiCorruption.Adapters;

@@ -1,4 +1,4 @@
-using ElmeRenLISv2.Common.DTO;
+using CureMedLISv2.Common.DTO;
 using FluentResults;
 
 namespace GARDENOR.LIS.AntiCorruption.Adapters;

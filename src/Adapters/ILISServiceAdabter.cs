@@ -1,5 +1,5 @@
-using ElmeRenLISv2.Common.CommonViewModels;
-using ElmeRenLISv2.Common.DTO;
+using CureMedLISv2.Common.CommonViewModels;
+using CureMedLISv2.Common.DTO;
 using FluentResults;
 
 namespace GARDENOR.LIS.AntiCorruption.Adapters;

@@ -92,11 +92,9 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
                     hr.LazyGetRequiredService<HospitalBranchCoreService>();
 
                 var result = hospitalBranchCoreService.EditHospitalBranch(branchDto);
-                // The logged outcome compares against "Succeeded", while the result below compares
-                // against an empty string, so the log line and the returned result can disagree.
                 _logger.LogInformation(
                     "ACL Adapter: Branch update result {Result}, BranchId {BranchId}",
-                    result == "Succeeded" ? "Succeeded" : "Failed", branchDto.HospitalBranchId);
+                    result == string.Empty ? "Succeeded" : "Failed", branchDto.HospitalBranchId);
 
                 // Only an empty string from EditHospitalBranch counts as success; any other text
                 // is passed into the localized failure as its reason.

@@ -25,6 +25,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
             hr = lazyServiceProvider;
         }
 
+        protected T LazyGetRequiredService<T>() => hr.LazyGetRequiredService<T>();
+
         /// <summary>
         /// Setup system user context for LIS domain operations
         /// </summary>

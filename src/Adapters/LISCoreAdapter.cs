@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using CureMedLISv2.Common.Helpers;
 using CureMedLISv2.Data.Entity;
-using CureMedLISv2.Data.EntityService.Repositories;
 using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using FluentResults;
 using GARDENOR.Common.ServiceContracts.Sample;

@@ -1,11 +1,8 @@
-using ElmeRenLISv2.Common.CommonViewModels;
-using ElmeRenLISv2.Common.DTO;
-using ElmeRenLISv2.Common.Enums.NotificationConstant;
-using ElmeRenLISv2.Core.WebCore.Configuration;
-using ElmeRenLISv2.Data.Entity;
-using ElmeRenLISv2.Data.EntityService.CommonService;
-using ElmeRenLISv2.Data.EntityService.EntityService.configuration.Notification;
-using ElmeRenLISv2.Data.EntityService.RepositoriesInterfaces;
+using CureMedLISv2.Common.CommonViewModels;
+using CureMedLISv2.Common.DTO;
+using CureMedLISv2.Core.WebCore.Configuration;
+using CureMedLISv2.Data.Entity;
+using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using FluentResults;
 using GARDENOR.LIS.AntiCorruption.DTOs.CoveragePlanMapping;
 using GARDENOR.LIS.AntiCorruption.Localization;

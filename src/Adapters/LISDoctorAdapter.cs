@@ -1,13 +1,10 @@
-using ElmeRenLISv2.Common;
-using ElmeRenLISv2.Common.DTO;
-using ElmeRenLISv2.Data.Entity;
-using ElmeRenLISv2.Data.EntityService.RepositoriesInterfaces;
-using ElmeRenLISv2.Data.EntityNetStandard;
+using CureMedLISv2.Common;
+using CureMedLISv2.Common.DTO;
+using CureMedLISv2.Data.Entity;
+using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using FluentResults;
 using GARDENOR.Common.ServiceContracts.Doctor;
-using GARDENOR.LIS.AntiCorruption.DTOs.DoctorMapping;
 using GARDENOR.LIS.AntiCorruption.Localization;
-using GARDENOR.LIS.AntiCorruption.Services;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using System;

@@ -1,7 +1,7 @@
-using ElmeRenLISv2.Common.CommonViewModels;
-using ElmeRenLISv2.Common.DTO;
-using ElmeRenLISv2.Data.Entity;
-using ElmeRenLISv2.Data.EntityService.RepositoriesInterfaces;
+using CureMedLISv2.Common.CommonViewModels;
+using CureMedLISv2.Common.DTO;
+using CureMedLISv2.Data.Entity;
+using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using FluentResults;
 using GARDENOR.Common.ServiceContracts.Patient;
 using GARDENOR.LIS.AntiCorruption.Localization;

@@ -5,17 +5,15 @@ using System.Threading.Tasks;
 using FluentResults;
 using Microsoft.Extensions.Logging;
 using Volo.Abp.DependencyInjection;
-using ElmeRenLISv2.Common;
-using ElmeRenLISv2.Common.Constants;
-using ElmeRenLISv2.Common.CommonViewModels;
-using ElmeRenLISv2.Common.DTO;
-using ElmeRenLISv2.Common.Helpers;
-using ElmeRenLISv2.Core.WebCore.Configuration;
-using ElmeRenLISv2.Data.EntityService.RepositoriesInterfaces;
+using CureMedLISv2.Common;
+using CureMedLISv2.Common.CommonViewModels;
+using CureMedLISv2.Common.DTO;
+using CureMedLISv2.Common.Helpers;
+using CureMedLISv2.Core.WebCore.Configuration;
+using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using GARDENOR.Common.ServiceContracts.Analysis;
 using GARDENOR.Common.ServiceContracts.SampleType;
 using GARDENOR.Common.ServiceContracts.Test;
-using GARDENOR.LIS.AntiCorruption.Domain.DomainServices;
 namespace GARDENOR.LIS.AntiCorruption.Adapters;
 
 public class LISServiceAdabter : LISCommonAdapter, ILISServiceAdabter

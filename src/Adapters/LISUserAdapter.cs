@@ -1,7 +1,7 @@
-using ElmeRenLISv2.Common;
-using ElmeRenLISv2.Common.DTO;
-using ElmeRenLISv2.Core.WebCore.Configuration;
-using ElmeRenLISv2.Data.EntityService.RepositoriesInterfaces;
+using CureMedLISv2.Common;
+using CureMedLISv2.Common.DTO;
+using CureMedLISv2.Core.WebCore.Configuration;
+using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using FluentResults;
 using GARDENOR.LIS.AntiCorruption.Localization;
 using Microsoft.Extensions.Localization;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using GARDENOR.LIS.AntiCorruption.Entities;
-using GARDENOR.LIS.AntiCorruption.Interfaces;
 using GARDENOR.LIS.AntiCorruption.Localization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;

@@ -1,19 +1,12 @@
 using CureMedLISv2.Common;
-using CureMedLISv2.Common.Configuration;
 using CureMedLISv2.Common.DTO;
-using CureMedLISv2.Common.Services;
 using CureMedLISv2.Core.WebCore;
-using CureMedLISv2.Core.WebCore.Localization;
 using CureMedLISv2.Core.WebCore.Services;
-using CureMedLISv2.Data.Entity.Context;
-using CureMedLISv2.Data.Entity.Interfaces;
 using CureMedLISv2.Data.EntityService;
 using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using FluentResults;
 using GARDENOR.Common.ServiceContracts;
-using GARDENOR.Core.Modern.Data;
 using GARDENOR.Data.Domain;
-using GARDENOR.Data.Domain.Interfaces;
 using GARDENOR.LIS.AntiCorruption.DTOs;
 using GARDENOR.LIS.AntiCorruption.DTOs.AclDoctor;
 using GARDENOR.LIS.AntiCorruption.Localization;
@@ -31,7 +24,6 @@ using Volo.Abp.Guids;
 using Volo.Abp.Http;
 using Volo.Abp.Threading;
 using Volo.Abp.Validation;
-using static CureMedLISv2.Core.WebCore.CureMedHISConstant;
 
 namespace GARDENOR.LIS.AntiCorruption.Translators;
 

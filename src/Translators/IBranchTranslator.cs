@@ -1,7 +1,6 @@
 using FluentResults;
 using GARDENOR.LIS.AntiCorruption.DTOs;
 using CureMedLISv2.Common.DTO;
-using CureMedLISv2.Data.Domain.Entity;
 
 namespace GARDENOR.LIS.AntiCorruption.Translators
 {

@@ -17,7 +17,7 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
         /// Translates external patient data for creation, returning both the outward result DTO and
         /// the LIS PatientDTO so both can be carried to the next step.
         /// </summary>
-        Task<Result<(CreatePatientResultDto resultDto, PatientDTO patientDto)>> TranslatePatientAsync(ExternalPatientDto externalDto, CancellationToken cancellationToken = default);
+        Task<Result<(CreatePatientResultDto result, PatientDTO patientDto)>> TranslatePatientAsync(ExternalPatientDto externalDto, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Fills the creation result DTO from the PatientDTO as handled by LIS, for return to the

@@ -17,7 +17,7 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
         /// <summary>
         /// تحويل بيانات إنشاء المستخدم من الصيغة الخارجية إلى UserDTO الخاص بنظام LIS.
         /// </summary>
-        Task<Result<(UserResultDto resultDto, UserDTO userDto)>> TranslateUserAsync(ExternalCreateUserDto externalCreateDto, CancellationToken cancellationToken = default);
+        Task<Result<(UserResultDto ResultDto, UserDTO UserDto)>> TranslateUserAsync(ExternalCreateUserDto externalCreateDto, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// تحويل بيانات تحديث المستخدم من الصيغة الخارجية إلى UserDTO الخاص بنظام LIS.

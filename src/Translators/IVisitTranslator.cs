@@ -2,7 +2,6 @@ using FluentResults;
 using GARDENOR.LIS.AntiCorruption.DTOs;
 using CureMedLISv2.Common;
 using CureMedLISv2.Common.DTO;
-using CureMedLISv2.Data.Domain.Entity;
 using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 using gardenor.lims;
 
@@ -49,7 +48,7 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
         /// Runs inside the caller's unit of work; on success yields a long identifier and a list of
         /// int identifiers for the suspension.
         /// </summary>
-        Task<Result<(long, List<int>)>> ValidateAndTranslateSuspendVisitAsync(SuspendVisitDto suspendVisitDto, IUnitOfWork unitOfWork, CancellationToken cancellationToken = default);
+        Task<Result<(long LisVisitId, List<int> AnalysisIds)>> ValidateAndTranslateSuspendVisitAsync(SuspendVisitDto suspendVisitDto, IUnitOfWork unitOfWork, CancellationToken cancellationToken = default);
         /// <summary>
         /// Wraps the LIS time log in a ResultDto rather than a FluentResults Result, unlike the
         /// neighbouring methods.
@@ -83,7 +82,7 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
         /// <summary>
         /// تحويل طلب طباعة التقرير إلى مفتاح المكتبة وقائمة معرفات VisitAnalysisId.
         /// </summary>
-        Task<Result<(string libraryKey, List<string> visitAnalysisIds)>> TranslatePrintReportAsync(ExternalPrintReportDto input);
+        Task<Result<(string VisitCode, List<string> AnalysesCodes)>> TranslatePrintReportAsync(ExternalPrintReportDto input);
 
         /// <summary>
         /// تحويل نتيجة التقرير إلى الشكل الخارجي

@@ -1,16 +1,10 @@
 using CureMedLISv2.Common;
 using CureMedLISv2.Common.DTO;
-using CureMedLISv2.Common.Services;
-using CureMedLISv2.Data.Entity.Context;
-using CureMedLISv2.Data.Entity.Interfaces;
 using CureMedLISv2.Data.EntityService;
 using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
-using CureMedLISv2.Data.EntityService.Services;
 using FluentResults;
 using GARDENOR.Common.ServiceContracts.Configuration;
-using GARDENOR.Core.Modern.Data;
 using GARDENOR.LIS.AntiCorruption.DTOs;
-using GARDENOR.LIS.AntiCorruption.DTOs.AclPatient;
 using GARDENOR.LIS.AntiCorruption.Entities;
 using GARDENOR.LIS.AntiCorruption.Localization;
 using GARDENOR.LIS.AntiCorruption.Managers;
@@ -114,14 +108,12 @@ public class PatientTranslator : IPatientTranslator, ITransientDependency
         }
 
         string contactInfoJson = JsonSerializer.Serialize(contactInfoList);
-        // A null middle name leaves a double space inside PatientName, e.g. "Ana  Lee"; Trim only
-        // removes spaces at the ends.
         var patientDto = new PatientDTO
         {
             FirstName = externalDto.GivenName,
             MiddleName = externalDto.MiddleName ?? string.Empty,
             LastName = externalDto.LastName ?? string.Empty,
-            PatientName = $"{externalDto.GivenName} {externalDto.MiddleName} {externalDto.LastName}".Trim(),
+            PatientName = string.Join(" ", new[] { externalDto.GivenName, externalDto.MiddleName, externalDto.LastName }.Where(p => !string.IsNullOrWhiteSpace(p))),
             DateOfBirth = externalDto.DateOfBirth,
             GenderId = externalDto.Gender,
             RegionId = defaultRegionId,
@@ -216,7 +208,7 @@ public class PatientTranslator : IPatientTranslator, ITransientDependency
             FirstName = externalDto.GivenName,
             MiddleName = externalDto.MiddleName ?? string.Empty,
             LastName = externalDto.LastName ?? string.Empty,
-            PatientName = $"{externalDto.GivenName} {externalDto.MiddleName} {externalDto.LastName}".Trim(),
+            PatientName = string.Join(" ", new[] { externalDto.GivenName, externalDto.MiddleName, externalDto.LastName }.Where(p => !string.IsNullOrWhiteSpace(p))),
             DateOfBirth = externalDto.DateOfBirth,
             GenderId = externalDto.Gender,
             RegionId = defaultRegionId,

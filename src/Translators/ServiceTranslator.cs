@@ -1,8 +1,6 @@
-using GARDENOR.Core.Modern.Data;
 using GARDENOR.LIS.AntiCorruption.DTOs.ExternalServiceMapping;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Threading;
-using Volo.Abp.Caching;
 using Volo.Abp.Uow;
 using Volo.Abp.Validation;
 using Volo.Abp.Guids;
@@ -13,22 +11,15 @@ using GARDENOR.LIS.AntiCorruption.Entities;
 using CureMedLISv2.Common;
 using Microsoft.AspNetCore.Http;
 using CureMedLISv2.Core.WebCore;
-using GARDENOR.LIS.AntiCorruption.Repositories;
 using GARDENOR.LIS.AntiCorruption.DTOs;
 using GARDENOR.LIS.AntiCorruption.Localization;
 using Microsoft.Extensions.Localization;
 using GARDENOR.Data.Domain;
-using GARDENOR.Data.Domain.Interfaces;
-using CureMedLISv2.Common.Configuration;
 using CureMedLISv2.Common.DTO;
 using GARDENOR.Common.ServiceContracts.Analysis;
-using GARDENOR.Common.ServiceContracts.Notification;
 using CureMedLISv2.Data.EntityService;
 using CureMedLISv2.Core.WebCore.Services;
-using CureMedLISv2.Core.WebCore.Localization;
-using CureMedLISv2.Data.Entity.Context;
 using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
-using CureMedLISv2.Data.Entity.Interfaces;
 
 namespace GARDENOR.LIS.AntiCorruption.Translators;
 /// <summary>

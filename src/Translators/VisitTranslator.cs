@@ -4,11 +4,9 @@ using GARDENOR.Core.Modern;
 using GARDENOR.LIS.AntiCorruption.Args.DoctorMapping;
 using GARDENOR.LIS.AntiCorruption.Args.ExternalServiceMapping;
 using GARDENOR.LIS.AntiCorruption.Args.PatientMapping;
-using GARDENOR.LIS.AntiCorruption.Common.Prefixes;
 using GARDENOR.LIS.AntiCorruption.DTOs;
 using GARDENOR.LIS.AntiCorruption.Localization;
 using GARDENOR.LIS.AntiCorruption.Managers;
-using GARDENOR.LIS.shared.Domain.Shared.Common.Prefixes;
 
 using gardenor.lims;
 
@@ -17,12 +15,11 @@ using GARDENOR.Common.ServiceContracts.VisitPricing;
 using GARDENOR.Common.ServiceContracts.VisitQuery;
 using GARDENOR.Data.Domain.AnalysisPricePlan;
 
-using ElmeRenLISv2.Common;
-using ElmeRenLISv2.Common.DTO;
-using ElmeRenLISv2.Core.WebCore.Configuration;
-using ElmeRenLISv2.Core.WebCore.Htmlrendering;
-using ElmeRenLISv2.Data.Entity;
-using ElmeRenLISv2.Data.EntityService.RepositoriesInterfaces;
+using CureMedLISv2.Common;
+using CureMedLISv2.Common.DTO;
+using CureMedLISv2.Core.WebCore.Configuration;
+using CureMedLISv2.Data.Entity;
+using CureMedLISv2.Data.EntityService.RepositoriesInterfaces;
 
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
@@ -31,8 +28,6 @@ using System.Text.Json;
 
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Guids;
-
-using ResultDto = gardenor.lims.ResultDto;
 
 namespace GARDENOR.LIS.AntiCorruption.Translators
 {
