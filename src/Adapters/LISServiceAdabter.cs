@@ -190,7 +190,7 @@ public class LISServiceAdabter : LISCommonAdapter, ILISServiceAdabter
         {
             // The view model is still attached as the value on failure, so the caller gets both
             // its status and its message list.
-            return Result.Fail<DeleteStatusViewModel>(deletedAnalysis.MessagesList).WithValue(deletedAnalysis);
+            return Result.Ok(deletedAnalysis).WithErrors(deletedAnalysis.MessagesList);
         }
 
         return Result.Ok(deletedAnalysis);

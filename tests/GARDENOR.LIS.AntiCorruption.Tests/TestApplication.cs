@@ -39,6 +39,16 @@ public sealed class TestApplication : IAsyncDisposable
     public static Task<TestApplication> StartAsync(Dictionary<string, string?>? settings = null)
         => StartAsync<AntiCorruptionEntityFrameworkCoreModule>(settings);
 
+    /// <summary>
+    /// Starts the application and creates the host's mapping tables.
+    /// </summary>
+    public static async Task<TestApplication> StartMigratedAsync(Dictionary<string, string?>? settings = null)
+    {
+        var app = await StartAsync(settings);
+        await app.Get<GARDENOR.LIS.AntiCorruption.Data.AntiCorruptionDbMigrationService>().MigrateAsync(new List<Guid>());
+        return app;
+    }
+
     public static async Task<TestApplication> StartAsync<TModule>(Dictionary<string, string?>? settings = null)
         where TModule : IAbpModule
     {

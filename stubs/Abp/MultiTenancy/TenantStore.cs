@@ -8,16 +8,12 @@ namespace Volo.Abp.MultiTenancy;
 
 public class TenantConfiguration
 {
-    public Guid Id { get; set; }
+    public Guid Id { get; }
 
-    public string Name { get; set; }
+    public string Name { get; }
 
     /// <summary>The tenant's own connection strings by name; empty when it shares the host's.</summary>
-    public Dictionary<string, string> ConnectionStrings { get; set; } = new(StringComparer.OrdinalIgnoreCase);
-
-    public TenantConfiguration()
-    {
-    }
+    public Dictionary<string, string> ConnectionStrings { get; } = new(StringComparer.OrdinalIgnoreCase);
 
     public TenantConfiguration(Guid id, string name)
     {

@@ -6,13 +6,9 @@ namespace Volo.Abp.Uow;
 
 public class AbpUnitOfWorkOptions
 {
-    public bool IsTransactional { get; set; }
+    public bool IsTransactional { get; }
 
-    public IsolationLevel? IsolationLevel { get; set; }
-
-    public AbpUnitOfWorkOptions()
-    {
-    }
+    public IsolationLevel? IsolationLevel { get; }
 
     public AbpUnitOfWorkOptions(bool isTransactional, IsolationLevel? isolationLevel = null)
     {
