@@ -28,8 +28,8 @@ using Volo.Abp.Validation;
 namespace GARDENOR.LIS.AntiCorruption.Translators;
 
 /// <summary>
-/// Maps external doctor payloads onto the lab's doctor DTO; commission type and value always start
-/// at zero.
+/// Maps external doctor payloads onto the lab's doctor DTO; a new doctor's commission type and value
+/// start at zero.
 /// </summary>
 public class DoctorTranslator : IDoctorTranslator, ITransientDependency
 {
@@ -64,8 +64,8 @@ public class DoctorTranslator : IDoctorTranslator, ITransientDependency
     }
 
     /// <summary>
-    /// Builds the same fields as create, including a fresh UTC CreationDate and zeroed commission,
-    /// so an edit overwrites these.
+    /// Builds the same fields as create, but omits CreationDate and commission, so an edit keeps the
+    /// stored ones.
     /// </summary>
     public async Task<FluentResults.Result<DoctorDTO>> TranslateForEditDoctorAsync(UpdateExternalDoctorDto externalDto, CancellationToken cancellationToken = default)
     {
@@ -78,9 +78,6 @@ public class DoctorTranslator : IDoctorTranslator, ITransientDependency
             Specialist = externalDto.Specialty,
             Mobile = externalDto.PhoneNumber,
             Password = externalDto.password,
-            CreationDate = DateTime.UtcNow,
-            CommesionTypeId = 0, // Default commission type
-            CommesionValue = 0, // Default commission value
             Notes = externalDto.Note
         };
 

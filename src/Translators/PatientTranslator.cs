@@ -12,6 +12,7 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading;
 using Volo.Abp.DependencyInjection;
@@ -120,7 +121,7 @@ public class PatientTranslator : IPatientTranslator, ITransientDependency
             ContactInfo = contactInfoJson,
             IdentityNumber = externalDto.IdentityNumber,
             PatientBloodTypeId = null,
-            Password = externalDto.ExternalPatientCode,
+            Password = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)),
             Photo = externalDto.Photo ?? string.Empty,
             TitleId = await ResolveValidTitleIdAsync(externalDto.TitleId, defaultTitleIdStr)
         };
@@ -215,7 +216,7 @@ public class PatientTranslator : IPatientTranslator, ITransientDependency
             ContactInfo = contactInfoJson,
             IdentityNumber = externalDto.IdentityNumber,
             PatientBloodTypeId = null,
-            Password = externalDto.ExternalPatientCode,
+            Password = null, // not carried over on update, so the LIS password stays as it is
             Photo = externalDto.Photo ?? string.Empty,
             TitleId = await ResolveValidTitleIdAsync(externalDto.TitleId, defaultTitleIdStr)
         };

@@ -988,12 +988,12 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
                 {
                     analysisId = parsedId;
 
-                    // Create mapping if ID was found
-                    if (service.ServiceId != Guid.Empty)
+                    // Create mapping only if an analysis with that id exists
+                    if (service.ServiceId != Guid.Empty
+                        && unitOfWork.Analysis.GetWhere(x => x.AnalysisId == parsedId).FirstOrDefault() is { } analysis)
                     {
                         // Lookup the GLAB Analysis.HISCode
-                        var analysis = unitOfWork.Analysis.GetWhere(x => x.AnalysisId == parsedId).FirstOrDefault();
-                        var analysisHisCode = analysis?.HISCode;
+                        var analysisHisCode = analysis.HISCode;
 
                         var createResult = await _serviceMappingManager.CreateAsync(new CreateExternalServiceMappingArgs
                         {

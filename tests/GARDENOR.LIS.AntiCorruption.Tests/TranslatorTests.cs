@@ -47,7 +47,7 @@ public class TranslatorTests
         Assert.Equal(("Dr A", "Lab", "0791", "pw", "n", 0, 0m),
             (created.DoctorName, created.Specialist, created.Mobile, created.Password, created.Notes, created.CommesionTypeId, created.CommesionValue));
         var edited = (await translator.TranslateForEditDoctorAsync(new UpdateExternalDoctorDto { DoctorName = "Dr B", Specialty = "Hem" })).Value;
-        Assert.Equal(("Dr B", "Hem"), (edited.DoctorName, edited.Specialist));
+        Assert.Equal(("Dr B", "Hem", default(DateTime)), (edited.DoctorName, edited.Specialist, edited.CreationDate));
         Assert.Equal("The external doctor data is missing.", (await translator.TranslateForEditDoctorAsync(null!)).Errors[0].Message);
 
         Assert.True(translator.TranslateResult(RegisterDoctorStatus.Inserted, created).IsSuccess);
@@ -86,14 +86,16 @@ public class TranslatorTests
         var created = (await translator.TranslatePatientAsync(external)).Value;
         Assert.False(created.result.Success);
         var patient = created.patientDto!;
-        Assert.Equal(("Ali Saleh", "", 5, (byte?)2, "E2"), (patient.PatientName, patient.MiddleName, patient.RegionId, patient.TitleId, patient.Password));
+        Assert.Equal(("Ali Saleh", "", 5, (byte?)2), (patient.PatientName, patient.MiddleName, patient.RegionId, patient.TitleId));
+        Assert.Matches("^[0-9A-F]{32}$", patient.Password);
+        Assert.NotEqual(patient.Password, (await translator.TranslatePatientAsync(external)).Value.patientDto!.Password);
         Assert.Equal("""[{"type":1,"value":"0791"},{"type":2,"value":"ali@mail.com"}]""", patient.ContactInfo);
 
         Assert.True((await translator.TranslateUpdatePatientAsync(external)).IsFailed);
         external.ExternalPatientId = mapped;
         external.MiddleName = "M";
         var updated = (await translator.TranslateUpdatePatientAsync(external)).Value;
-        Assert.Equal((8, "P8", "Ali M Saleh", 5), (updated.PatientId, updated.HISCode, updated.PatientName, updated.RegionId));
+        Assert.Equal((8, "P8", "Ali M Saleh", 5, (string?)null), (updated.PatientId, updated.HISCode, updated.PatientName, updated.RegionId, updated.Password));
     }
 
     [Fact]
