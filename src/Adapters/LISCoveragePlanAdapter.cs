@@ -329,12 +329,14 @@ public class LISCoveragePlanAdapter : LISCommonAdapter, ILISCoveragePlanAdapter
             }
 
             // A single id is wrapped in a list because the core service deletes by list. A failed
-            // delete comes back as Ok(false) from the Status value, not as a Fail.
+            // delete comes back as a false Status and becomes a Fail.
             DeleteStatusViewModel deleteResult = analysisPricePlanCoreService
                 .DeleteAnalysisPricePlanList(new List<int> { existing.AnalysisPricePlanId });
 
-            // This means Ok(false) covers both "no live row" and "delete not applied"; only an
-            // exception produces a Fail.
+            if (!deleteResult.Status)
+                return Task.FromResult(Result.Fail<bool>(
+                    _localizer["CoveragePlan:AnalysisPricePlanDeletionFailed", lisAnalysisId, lisPricePlanId]));
+
             return Task.FromResult(Result.Ok(deleteResult.Status));
         }
         catch (Exception ex)

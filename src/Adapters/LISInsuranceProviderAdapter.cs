@@ -192,7 +192,7 @@ public class LISInsuranceProviderAdapter : LISCommonAdapter, ILISInsuranceProvid
             ContractTypeId = contractTypeId,                    
             ContractAutoRenewel = (byte)(externalDto.ContractAutoRenewal ? 1 : 0),
             ContractStartTime = externalDto.ContractStartTime ?? now,
-            ContractEndTime = externalDto.ContractEndTime ?? now.AddYears(1),
+            ContractEndTime = externalDto.ContractEndTime ?? (externalDto.ContractStartTime ?? now).AddYears(1),
             ContractPassword = externalDto.ContractPassword ?? string.Empty,
             VisitMinimumPaidPercentage = externalDto.VisitMinimumPaidPercentage,
             IsActive = externalDto.IsActive

@@ -106,6 +106,8 @@ public class LISServiceAdabter : LISCommonAdapter, ILISServiceAdabter
             var testCategory = unitOfWork.TestCategory.CustomFirstOrDefault(x => x.IsDeleted != 1);
             var group = unitOfWork.Group.CustomFirstOrDefault(x => x.IsDeleted != 1);
             var reportType = unitOfWork.ReportType.CustomFirstOrDefault(x => x.IsDeleted != 1);
+            if (reportUnit == null || testCategory == null || group == null || reportType == null)
+                return Result.Fail("Pathology test defaults not found.");
 
             var testDto = new TestDTO
             {
