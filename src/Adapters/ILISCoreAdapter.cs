@@ -18,7 +18,7 @@ public interface ILISCoreAdapter
     /// <summary>
     /// Takes a visit id and the analysis ids to suspend within it.
     /// </summary>
-    Task<bool> SuspendVisitAsync(long visitId, List<int> analysisIs, CancellationToken cancellationToken = default);
+    Task<bool> SuspendVisitAsync(long visitId, List<int> analysisIds, CancellationToken cancellationToken = default);
     Task<ResultTimeLogDTO> GetResultVisitTimeLogAsync(long visitId, CancellationToken cancellationToken = default);
     /// <summary>
     /// Checks whether an analysis may be billed under the given price plan.

@@ -36,9 +36,9 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
         /// keeps the base constructor's signature.
         /// </summary>
         private ILogger<LISBranchAdapter> _logger =>
-            hr.LazyGetRequiredService<ILogger<LISBranchAdapter>>();
+            LazyServiceProvider.LazyGetRequiredService<ILogger<LISBranchAdapter>>();
         private IStringLocalizer<AntiCorruptionResource> _localizer =>
-            hr.LazyGetRequiredService<IStringLocalizer<AntiCorruptionResource>>();
+            LazyServiceProvider.LazyGetRequiredService<IStringLocalizer<AntiCorruptionResource>>();
 
         /// <summary>
         /// Create a new branch in LIS
@@ -54,7 +54,7 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
                 await SetupSystemUserContextAsync();
 
                 var hospitalBranchCoreService =
-                    hr.LazyGetRequiredService<HospitalBranchCoreService>();
+                    LazyServiceProvider.LazyGetRequiredService<HospitalBranchCoreService>();
 
                 var result = await hospitalBranchCoreService.AddHospitalBranch(branchDto);
                 // A null from AddHospitalBranch is turned into a failed result so callers never
@@ -89,7 +89,7 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
                 await SetupSystemUserContextAsync();
 
                 var hospitalBranchCoreService =
-                    hr.LazyGetRequiredService<HospitalBranchCoreService>();
+                    LazyServiceProvider.LazyGetRequiredService<HospitalBranchCoreService>();
 
                 var result = hospitalBranchCoreService.EditHospitalBranch(branchDto);
                 _logger.LogInformation(
@@ -150,7 +150,7 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
                 }
 
                 var hospitalBranchCoreService =
-                    hr.LazyGetRequiredService<HospitalBranchCoreService>();
+                    LazyServiceProvider.LazyGetRequiredService<HospitalBranchCoreService>();
 
                 // The full desired set is sent as one comma-separated string, e.g. "1,2,3", not
                 // just the differences; an empty desired set sends an empty string.
@@ -184,6 +184,6 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
         /// Access to LIS unit of work for repositories
         /// </summary>
         private IUnitOfWork UnitOfWork =>
-            hr.LazyGetRequiredService<IUnitOfWork>();
+            LazyServiceProvider.LazyGetRequiredService<IUnitOfWork>();
     }
 }

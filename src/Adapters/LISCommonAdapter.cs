@@ -17,15 +17,15 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
         /// <summary>
         /// Shared with derived adapters, which resolve their services through it on demand.
         /// </summary>
-        protected readonly IAbpLazyServiceProvider hr;
+        protected readonly IAbpLazyServiceProvider LazyServiceProvider;
 
         protected LISCommonAdapter(ILogger<LISCoreAdapter> logger, IAbpLazyServiceProvider lazyServiceProvider)
         {
             _logger = logger;
-            hr = lazyServiceProvider;
+            LazyServiceProvider = lazyServiceProvider;
         }
 
-        protected T LazyGetRequiredService<T>() => hr.LazyGetRequiredService<T>();
+        protected T LazyGetRequiredService<T>() => LazyServiceProvider.LazyGetRequiredService<T>();
 
         /// <summary>
         /// Setup system user context for LIS domain operations
@@ -36,8 +36,8 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters
             {
                 // The session object is taken from the container and changed in place, so other
                 // services reading it see the system user.
-                var currentUser = hr.LazyGetRequiredService<SessionUserDTO>();
-                var authService = hr.LazyGetRequiredService<IAuthorizationUtilityService>();
+                var currentUser = LazyServiceProvider.LazyGetRequiredService<SessionUserDTO>();
+                var authService = LazyServiceProvider.LazyGetRequiredService<IAuthorizationUtilityService>();
 
                 var systemUserId = GetSystemUserId();
                 var userSession = await authService.GetUserSessionAsync(systemUserId);

@@ -30,7 +30,7 @@ namespace GARDENOR.LIS.AntiCorruption.Adapters;
 public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
 {
     private readonly ILogger<LISCoreAdapter> _logger;
-    private IStringLocalizer<AntiCorruptionResource> _localizer => hr.LazyGetRequiredService<IStringLocalizer<AntiCorruptionResource>>();
+    private IStringLocalizer<AntiCorruptionResource> _localizer => LazyServiceProvider.LazyGetRequiredService<IStringLocalizer<AntiCorruptionResource>>();
 
 
     public LISCoreAdapter( 
@@ -48,7 +48,7 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
     {
         try
         {
-            var visitCoreService = this.hr.LazyGetRequiredService<IVisitLifecycleService>();
+            var visitCoreService = this.LazyServiceProvider.LazyGetRequiredService<IVisitLifecycleService>();
 
             // Call LIS Core AddNewVisitAsync with proper parameters
             _logger.LogInformation("ACL Adapter: Creating visit with HISCode {HISCode}", visitDto.VisitHISCode);
@@ -89,8 +89,8 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
             // runs under that identity rather than the caller's.
             await SetupSystemUserContextAsync();
 
-            var visitCoreService = this.hr.LazyGetRequiredService<IVisitLifecycleService>();
-            var visitQueryService = this.hr.LazyGetRequiredService<IVisitQueryService>();
+            var visitCoreService = this.LazyServiceProvider.LazyGetRequiredService<IVisitLifecycleService>();
+            var visitQueryService = this.LazyServiceProvider.LazyGetRequiredService<IVisitQueryService>();
             // The visit is loaded only to reuse its current payment method, so the update leaves
             // the payment method as it is.
             VisitDTO visit = await visitQueryService.GetVisitAsync(visitId);
@@ -119,7 +119,7 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
         // Unlike the methods that return Result, this one has no try/catch, so exceptions from the
         // core services reach the caller.
         await SetupSystemUserContextAsync();
-        var visitCoreService = this.hr.LazyGetRequiredService<IVisitLifecycleService>();
+        var visitCoreService = this.LazyServiceProvider.LazyGetRequiredService<IVisitLifecycleService>();
 
         // When IsCancelOrder is set, the whole visit is cancelled and the analysis list, price
         // plan and deleted analyses in the input are ignored.
@@ -165,21 +165,21 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
     /// Suspende las analíticas de una muestra
     /// </summary>
     /// <param name="visitId">ID de la Muestra</param>
-    /// <param name="analysisIs">Analíticas a suspender</param>
+    /// <param name="analysisIds">Analíticas a suspender</param>
     /// <param name="cancellationToken">Token de cancelación</param>
     /// <returns>True si se suspendió correctamente</returns>
-    public async Task<bool> SuspendVisitAsync(long visitId, List<int> analysisIs, CancellationToken cancellationToken = default)
+    public async Task<bool> SuspendVisitAsync(long visitId, List<int> analysisIds, CancellationToken cancellationToken = default)
     {
         try
         {
             await SetupSystemUserContextAsync();
 
-            var visitCoreService = this.hr.LazyGetRequiredService<IVisitQueryService>();
-            var sampleCoreService = this.hr.LazyGetRequiredService<ISampleLifecycleService>();
-            var unitOfWork = this.hr.LazyGetRequiredService<IUnitOfWork>();
+            var visitCoreService = this.LazyServiceProvider.LazyGetRequiredService<IVisitQueryService>();
+            var sampleCoreService = this.LazyServiceProvider.LazyGetRequiredService<ISampleLifecycleService>();
+            var unitOfWork = this.LazyServiceProvider.LazyGetRequiredService<IUnitOfWork>();
 
             _logger.LogInformation("ACL Adapter: Suspending visit {VisitId} with analysis ids: {AnalysisIds}", 
-                visitId, string.Join(",", analysisIs ?? new List<int>()));
+                visitId, string.Join(",", analysisIds ?? new List<int>()));
 
 
             var visitAnalysis = await visitCoreService.GetVisitAnalysisDetailsByVisitId(visitId);
@@ -193,7 +193,7 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
                 .Select(a => new { a.AnalysisId }).ToList();
 
             // Enviamos el listado de códigos de analíticas a suspender (agregado para nuestro caso, es posible que llegue null o listado en blanco)
-            var analysisCodesToSuspend = analysisIs?.ToArray() ?? Array.Empty<int>();
+            var analysisCodesToSuspend = analysisIds?.ToArray() ?? Array.Empty<int>();
 
             // An empty or null list is logged but not rejected; SuspendAsync still runs with an
             // empty array.
@@ -227,7 +227,7 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
     /// </summary>
     public async Task<List<int>> GetSampleIdAsync(long visitId, CancellationToken cancellationToken = default)
     {
-        var visitCoreService = this.hr.LazyGetRequiredService<IVisitQueryService>();
+        var visitCoreService = this.LazyServiceProvider.LazyGetRequiredService<IVisitQueryService>();
         var sampleIds = await visitCoreService.GetSampleIdsAsync(visitId);
         return sampleIds;
     }
@@ -239,8 +239,8 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
     {
         try
         {
-            var visitService = this.hr.LazyGetRequiredService<IVisitQueryService>();
-            var translator = this.hr.LazyGetRequiredService<ResourceManagerTranslator>();
+            var visitService = this.LazyServiceProvider.LazyGetRequiredService<IVisitQueryService>();
+            var translator = this.LazyServiceProvider.LazyGetRequiredService<ResourceManagerTranslator>();
             
             // A missing time log and an exception both return null, so callers see the same value
             // for both; only the log level tells them apart.
@@ -252,7 +252,7 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
                 return null;
             }
             
-            return await  Task.FromResult(timeLog);
+            return timeLog;
         }
         catch (Exception ex)
         {
@@ -266,7 +266,7 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
     /// </summary>
     public async Task<bool> CheckServiceValidityAsync(int analysisId, int pricePlanId, CancellationToken cancellationToken = default)
     {
-        var unitOfWork = this.hr.LazyGetRequiredService<IUnitOfWork>();
+        var unitOfWork = this.LazyServiceProvider.LazyGetRequiredService<IUnitOfWork>();
         // Rows with IsDeleted equal to 1 are ignored, so a deleted price plan link counts as not
         // priced. Any other IsDeleted value counts as live.
         var analysisPricePlan = unitOfWork.AnalysisPricePlan.GetWhere(c => c.AnalysisId == analysisId && c.PricePlanId == pricePlanId && c.IsDeleted != 1, "").FirstOrDefault();
@@ -285,7 +285,7 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
     /// </summary>
     public async Task<Result> CollectMoneyAsync(VisitMoneyDTO visitMoneyDTO)
     {
-        var visitService = this.hr.LazyGetRequiredService<IVisitUpdateService>();
+        var visitService = this.LazyServiceProvider.LazyGetRequiredService<IVisitUpdateService>();
 
         var updateCollectMoney = await  visitService.UpdateMoneyAsync(visitMoneyDTO);
         // Only a positive value from UpdateMoneyAsync counts as success; zero or a negative value
@@ -306,7 +306,7 @@ public class LISCoreAdapter : LISCommonAdapter, ILISCoreAdapter
     {
         try
         {
-            var printCoreService = hr.LazyGetRequiredService<PrintCoreService>();
+            var printCoreService = LazyServiceProvider.LazyGetRequiredService<PrintCoreService>();
             
             _logger.LogInformation("ACL Adapter: Getting visit analysis report data for VisitId {VisitId}, AnalysisIdsCount {Count}",
                 visitId, analysisIds?.Count ?? 0);

@@ -24,11 +24,11 @@ public class LISDoctorAdapter : LISCommonAdapter, ILISDoctorAdapter, ITransientD
 
     /// <summary>
     /// The base class takes the core adapter's logger, while this adapter writes its own entries
-    /// through the second logger.
+    /// through doctorLogger.
     /// </summary>
-    public LISDoctorAdapter(ILogger<LISCoreAdapter> logger, IAbpLazyServiceProvider lazyServiceProvider, ILogger<LISDoctorAdapter> logger2) : base(logger, lazyServiceProvider)
+    public LISDoctorAdapter(ILogger<LISCoreAdapter> logger, IAbpLazyServiceProvider lazyServiceProvider, ILogger<LISDoctorAdapter> doctorLogger) : base(logger, lazyServiceProvider)
     {
-        _logger = logger2;
+        _logger = doctorLogger;
     }
 
     // ILISDoctorAdapter methods...

@@ -33,13 +33,13 @@ public class LISServiceAdabter : LISCommonAdapter, ILISServiceAdabter
         IAnalysisCoreService analysisService = _lazyServiceProvider.LazyGetRequiredService<IAnalysisCoreService>();
         ResourceManagerTranslator translator = _lazyServiceProvider.LazyGetRequiredService<ResourceManagerTranslator>();
 
-        var (addAnalysis, result) = await analysisService.AddAnalysis(analysisDTO, translator);
+        var (analysisId, message) = await analysisService.AddAnalysis(analysisDTO, translator);
 
         // An id of 0 means the core service rejected the analysis. Its message is passed on as the
         // failure reason.
-        if (addAnalysis == 0)
+        if (analysisId == 0)
         {
-            return Result.Fail(result);
+            return Result.Fail(message);
         }
 
         // Only pathology analyses get the extra setup. The analysis is already added by this
@@ -47,12 +47,12 @@ public class LISServiceAdabter : LISCommonAdapter, ILISServiceAdabter
         if (analysisDTO.AnalysisType == AnalysisTypeEnum.Pathology)
         {
             // The new analysis id is passed on so step 3 can link the test to it.
-            var pathologyResult = await CreatePathologyFlowAsync(addAnalysis, analysisDTO.AnalysisName);
+            var pathologyResult = await CreatePathologyFlowAsync(analysisId, analysisDTO.AnalysisName);
             if (pathologyResult.IsFailed)
                 return Result.Fail<int>(pathologyResult.Errors);
         }
 
-        return Result.Ok(addAnalysis);
+        return Result.Ok(analysisId);
     }
 
     /// <summary>
@@ -168,15 +168,15 @@ public class LISServiceAdabter : LISCommonAdapter, ILISServiceAdabter
         IAnalysisCoreService analysisService = _lazyServiceProvider.LazyGetRequiredService<IAnalysisCoreService>();
         ResourceManagerTranslator translator = _lazyServiceProvider.LazyGetRequiredService<ResourceManagerTranslator>();
 
-        var (updateAnalysis, result) = await analysisService.EditAnalysis(analysisDTO, translator);
+        var (isUpdated, message) = await analysisService.EditAnalysis(analysisDTO, translator);
 
         // On failure, the message from the core service becomes the error text.
-        if (!updateAnalysis)
+        if (!isUpdated)
         {
-            return Result.Fail(result);
+            return Result.Fail(message);
         }
 
-        return Result.Ok(updateAnalysis);
+        return Result.Ok(isUpdated);
     }
 
     /// <summary>

@@ -25,14 +25,14 @@ public class LISUserAdapter : LISCommonAdapter, ILISUserAdapter
 
     /// <summary>
     /// The first logger is typed for LISCoreAdapter because that is what the base constructor
-    /// takes; logger2 is the one this class writes to.
+    /// takes; userLogger is the one this class writes to.
     /// </summary>
     public LISUserAdapter(ILogger<LISCoreAdapter> logger,
     IAbpLazyServiceProvider lazyServiceProvider,
-    ILogger<LISUserAdapter> logger2)
+    ILogger<LISUserAdapter> userLogger)
         : base(logger, lazyServiceProvider)
     {
-        _logger = logger2;
+        _logger = userLogger;
     }
 
     /// <summary>
