@@ -140,7 +140,7 @@ public class PatientTranslator : IPatientTranslator, ITransientDependency
             resultDto.LisPatientId);
 
         // Just pass through the result - it's already in the correct format
-        return await Task.FromResult(Result.Ok(resultDto));
+        return Result.Ok(resultDto);
     }
 
     public async Task<FluentResults.Result<UpdatePatientResultDto>> TranslateUpdatePatientResultAsync(UpdatePatientResultDto resultDto, PatientDTO? patientDto, CancellationToken cancellationToken = default)
@@ -150,7 +150,7 @@ public class PatientTranslator : IPatientTranslator, ITransientDependency
             resultDto.PatientId);
 
         // Just pass through the result - it already contains PatientId
-        return await Task.FromResult(Result.Ok(resultDto));
+        return Result.Ok(resultDto);
     }
 
 

@@ -41,22 +41,22 @@ public class ServiceTranslator : IServiceTranslator, ITransientDependency
     public async Task<FluentResults.Result<AnalysisDTO>> TranslateAddAnalysesAsync(
     AddExternalServiceDto input, List<ExternalServiceMappingEntity>? children = null)
     {
-        var CoreServiceService = _lazyServiceProvider.LazyGetRequiredService<IAnalysisCoreService>();
+        var analysisCoreService = _lazyServiceProvider.LazyGetRequiredService<IAnalysisCoreService>();
         // Child ids join as comma text, e.g. lab ids 4 and 9 give "4,9"; no children or an empty
         // list gives null.
-        var mapp = new AnalysisDTO
+        var analysisDto = new AnalysisDTO
         {
             AnalysisName = input.ServiceName,
             HISCode = input.ServiceHisCode,
             AnalysisType = (CureMedLISv2.Common.AnalysisTypeEnum)input.AnalysisType,
-            CreationUserId = CoreServiceService.CurrentUser.UserId,
+            CreationUserId = analysisCoreService.CurrentUser.UserId,
             IsActive = input.IsActive,
             IsProfile = input.IsProfile,
             IsPrintable = input.IsPrintable,
             ChildAnalysisIds = children?.Any() == true ? string.Join(",", children.Select(c => c.LisAnalysisId)) : null,
             ChildAnalysisNames = input.ChildAnalysisNames,
         };
-        return await Task.FromResult(FluentResults.Result.Ok(mapp));
+        return FluentResults.Result.Ok(analysisDto);
     }
 
 
@@ -66,7 +66,7 @@ public class ServiceTranslator : IServiceTranslator, ITransientDependency
     public async Task<FluentResults.Result<AnalysisDTO>> TranslateUpdateAnalysesAsync(
 UpdateExternalServiceDto input, List<ExternalServiceMappingEntity>? children = null)
     {
-        var mapp = new AnalysisDTO
+        var analysisDto = new AnalysisDTO
         {
             AnalysisName = input.ServiceName,
             HISCode = input.ServiceHisCode,
@@ -77,7 +77,7 @@ UpdateExternalServiceDto input, List<ExternalServiceMappingEntity>? children = n
             ChildAnalysisIds = children?.Any() == true ? string.Join(",", children.Select(c => c.LisAnalysisId)) : null,
             ChildAnalysisNames = input.ChildAnalysisNames,
         };
-        return await Task.FromResult(FluentResults.Result.Ok(mapp));
+        return FluentResults.Result.Ok(analysisDto);
     }
 
 

@@ -99,11 +99,11 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
             addVisitDto.Doctor = doctorResult.Value;
 
             // Map Analyses
-            var (selectedAnalysesWith, statAnalysisIds) = await MapAnalysesAsync(externalDto.Services, unitOfWork);
+            var (selectedAnalysesWithCount, statAnalysisIds) = await MapAnalysesAsync(externalDto.Services, unitOfWork);
             // The comma list keeps input order and duplicates. For example, services mapped to 5,
             // 7 and 5 give "5,7,5".
-            addVisitDto.SelectedAnalyses = string.Join(",", selectedAnalysesWith.Select(x => x.AnalysisId).ToList());
-            addVisitDto.SelectedAnalysesWithCount = selectedAnalysesWith;
+            addVisitDto.SelectedAnalyses = string.Join(",", selectedAnalysesWithCount.Select(x => x.AnalysisId).ToList());
+            addVisitDto.SelectedAnalysesWithCount = selectedAnalysesWithCount;
             addVisitDto.SelectedServices = "";
             // StatAnalyses is left unset when no service is flagged stat. A non-stat order never
             // carries an empty string here.
@@ -300,9 +300,9 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
         public async Task<Result<List<SelectedAnalysisWithCountDTO>>> TranslateAddVisitAnalysesAsync(List<ExternalVisitServiceDto> input)
         {
             var unitOfWork = _lazyServiceProvider.LazyGetRequiredService<IUnitOfWork>();
-            var analysis = await MapAnalysesAsync(input, unitOfWork);
+            var mappedAnalyses = await MapAnalysesAsync(input, unitOfWork);
             // Only the analysis list is returned; the stat ids are discarded.
-            return analysis.Item1;
+            return mappedAnalyses.SelectedAnalyses;
         }
         
         public async Task<Result> TranslateResultAsync(RegisterVisitStatus status)
@@ -326,7 +326,7 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
             var orderMapping = orderMappingResult.Value;
 
             // Get the LIS visit
-            var visit = unitOfWork.Visit.GetById(orderMapping.LisVisitId);;
+            var visit = unitOfWork.Visit.GetById(orderMapping.LisVisitId);
             if (visit == null)
             {
                 return Result.Fail<CancelVisitAnalysisDto>(_localizer[AntiCorruptionResource.Visit_VisitNotFoundById, orderMapping.LisVisitId]);
@@ -466,9 +466,9 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
             var visitAnalyses = unitOfWork.VisitAnalaysis.GetWhere(
                 x => x.VisitId == visitId && x.IsDeleted != 1).ToList();
 
-            foreach (var va in visitAnalyses)
+            foreach (var visitAnalysis in visitAnalyses)
             {
-                visitAnalysisIds.Add(va.AnalysisId);
+                visitAnalysisIds.Add(visitAnalysis.AnalysisId);
             }
 
             return visitAnalysisIds;
@@ -664,7 +664,7 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
                 // Codes are mapped by parsing them only, because no ServiceId is set, so
                 // non-numeric codes are left out.
                 var mappedAnalyses = await MapAnalysesAsync(externalServices, unitOfWork);
-                analysisIdsAsStrings = mappedAnalyses.Item1.Select(a => a.AnalysisId.ToString()).ToList();
+                analysisIdsAsStrings = mappedAnalyses.SelectedAnalyses.Select(a => a.AnalysisId.ToString()).ToList();
             }
             return Result.Ok((visit.VisitId.ToString(), analysisIdsAsStrings));
         }
@@ -1259,8 +1259,7 @@ namespace GARDENOR.LIS.AntiCorruption.Translators
 
                 if (pricePlan != null)
                 {
-                    var insuranceCompanyId = pricePlan.InsuranceCompanyId;
-                    return Result.Ok((pricePlanId, insuranceCompanyId));
+                    return Result.Ok((pricePlanId, pricePlan.InsuranceCompanyId));
                 }   
                 // An unparsable or empty configuration value and a missing plan both fail, so the
                 // default plan is never 0 by accident.
