@@ -11,7 +11,7 @@ public class BranchAndPricingAdapterTests
     private static Task<TestApplication> StartAsync() => TestApplication.StartAsync<AntiCorruptionDomainModule>();
 
     [Fact]
-    public async Task J10_Create_then_update_a_branch_and_an_unknown_branch_fails_with_the_reason()
+    public async Task Create_then_update_a_branch_and_an_unknown_branch_fails_with_the_reason()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISBranchAdapter>();
@@ -29,7 +29,7 @@ public class BranchAndPricingAdapterTests
     }
 
     [Fact]
-    public async Task J11_Sync_links_and_unlinks_to_reach_the_desired_plans_then_has_nothing_to_do()
+    public async Task Sync_links_and_unlinks_to_reach_the_desired_plans_then_has_nothing_to_do()
     {
         await using var app = await StartAsync();
         var branchId = (int)app.Lis.HospitalBranch.AddNew(new HospitalBranch { Name = "North" });
@@ -49,7 +49,7 @@ public class BranchAndPricingAdapterTests
     }
 
     [Fact]
-    public async Task J22_Price_plan_takes_the_configured_currency_and_falls_back_to_1()
+    public async Task Price_plan_takes_the_configured_currency_and_falls_back_to_1()
     {
         await using var app = await StartAsync();
         var setting = new ConfigurationValue { Key = "DefaultCurrencyId", Value = "7" };
@@ -70,7 +70,7 @@ public class BranchAndPricingAdapterTests
     }
 
     [Fact]
-    public async Task J23_Analysis_prices_upsert_delete_and_list()
+    public async Task Analysis_prices_upsert_delete_and_list()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISCoveragePlanAdapter>();
@@ -91,7 +91,7 @@ public class BranchAndPricingAdapterTests
     }
 
     [Fact]
-    public async Task J24_Default_price_plan_must_be_a_valid_setting_of_an_existing_plan()
+    public async Task Default_price_plan_must_be_a_valid_setting_of_an_existing_plan()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISCoveragePlanAdapter>();

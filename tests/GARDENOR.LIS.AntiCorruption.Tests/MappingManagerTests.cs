@@ -8,7 +8,7 @@ namespace GARDENOR.LIS.AntiCorruption.Tests;
 public class MappingManagerTests
 {
     [Fact]
-    public async Task J1_Branch_mappings_are_created_found_by_each_key_updated_and_deleted()
+    public async Task Branch_mappings_are_created_found_by_each_key_updated_and_deleted()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var m = app.Get<IBranchMappingManager>();
@@ -24,7 +24,7 @@ public class MappingManagerTests
     }
 
     [Fact]
-    public async Task J2_Coverage_plan_mappings_are_created_found_by_each_key_updated_and_deleted()
+    public async Task Coverage_plan_mappings_are_created_found_by_each_key_updated_and_deleted()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var m = app.Get<ICoveragePlanMappingManager>();
@@ -40,7 +40,7 @@ public class MappingManagerTests
     }
 
     [Fact]
-    public async Task J3_Doctor_mappings_are_created_found_by_each_key_updated_and_deleted()
+    public async Task Doctor_mappings_are_created_found_by_each_key_updated_and_deleted()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var m = app.Get<IDoctorMappingManager>();
@@ -56,7 +56,7 @@ public class MappingManagerTests
     }
 
     [Fact]
-    public async Task J4_External_order_mappings_are_created_found_by_each_key_updated_and_deleted()
+    public async Task External_order_mappings_are_created_found_by_each_key_updated_and_deleted()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var m = app.Get<IExternalOrderMappingManager>();
@@ -73,7 +73,7 @@ public class MappingManagerTests
     }
 
     [Fact]
-    public async Task J5_External_service_mappings_are_created_found_by_each_key_and_by_ids_updated_and_deleted()
+    public async Task External_service_mappings_are_created_found_by_each_key_and_by_ids_updated_and_deleted()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var m = app.Get<IExternalServiceMappingManager>();
@@ -99,7 +99,7 @@ public class MappingManagerTests
     }
 
     [Fact]
-    public async Task J6_Insurance_provider_mappings_are_created_found_by_each_key_updated_and_deleted()
+    public async Task Insurance_provider_mappings_are_created_found_by_each_key_updated_and_deleted()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var m = app.Get<IInsuranceProviderMappingManager>();
@@ -115,7 +115,7 @@ public class MappingManagerTests
     }
 
     [Fact]
-    public async Task J7_Patient_mappings_are_created_found_by_each_key_updated_and_deleted()
+    public async Task Patient_mappings_are_created_found_by_each_key_updated_and_deleted()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var m = app.Get<IPatientMappingManager>();
@@ -132,7 +132,7 @@ public class MappingManagerTests
     }
 
     [Fact]
-    public async Task J8_User_mappings_are_created_found_by_each_key_updated_and_deleted()
+    public async Task User_mappings_are_created_found_by_each_key_updated_and_deleted()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var m = app.Get<IUserMappingManager>();

@@ -12,7 +12,7 @@ public class MasterDataAdapterTests
     private static Task<TestApplication> StartAsync() => TestApplication.StartAsync<AntiCorruptionDomainModule>();
 
     [Fact]
-    public async Task J25_Doctor_create_writes_the_new_id_back_and_update_changes_it()
+    public async Task Doctor_create_writes_the_new_id_back_and_update_changes_it()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISDoctorAdapter>();
@@ -30,7 +30,7 @@ public class MasterDataAdapterTests
     }
 
     [Fact]
-    public async Task J26_Insurance_company_takes_the_default_region_which_must_be_valid()
+    public async Task Insurance_company_takes_the_default_region_which_must_be_valid()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISInsuranceProviderAdapter>();
@@ -51,7 +51,7 @@ public class MasterDataAdapterTests
     }
 
     [Fact]
-    public async Task J27_Patient_create_and_update_and_an_unknown_patient_fails()
+    public async Task Patient_create_and_update_and_an_unknown_patient_fails()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISPatientAdapter>();
@@ -67,7 +67,7 @@ public class MasterDataAdapterTests
     }
 
     [Fact]
-    public async Task J28_Patient_ids_leave_out_deleted_ones_and_HIS_code_of_a_patient()
+    public async Task Patient_ids_leave_out_deleted_ones_and_HIS_code_of_a_patient()
     {
         await using var app = await StartAsync();
         app.Lis.Patient.AddNew(new Patient { HISCode = "H1" });
@@ -82,7 +82,7 @@ public class MasterDataAdapterTests
     }
 
     [Fact]
-    public async Task J29_Add_analysis_and_a_pathology_analysis_with_its_sample_type_test_and_link()
+    public async Task Add_analysis_and_a_pathology_analysis_with_its_sample_type_test_and_link()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISServiceAdabter>();
@@ -113,7 +113,7 @@ public class MasterDataAdapterTests
     }
 
     [Fact]
-    public async Task J30_Update_and_delete_analyses_and_an_unknown_id_fails_with_the_view_model()
+    public async Task Update_and_delete_analyses_and_an_unknown_id_fails_with_the_view_model()
     {
         await using var app = await StartAsync();
         var analysis = new Analysis { AnalysisName = "Glucose" };
@@ -133,7 +133,7 @@ public class MasterDataAdapterTests
     }
 
     [Fact]
-    public async Task J31_User_create_refuses_a_taken_name_update_and_ids()
+    public async Task User_create_refuses_a_taken_name_update_and_ids()
     {
         await using var app = await StartAsync();
         app.Lis.User.AddNew(new User { UserName = "gone", IsDeleted = 1 });
@@ -150,7 +150,7 @@ public class MasterDataAdapterTests
     }
 
     [Fact]
-    public async Task J32_User_status_and_branch_access_from_the_given_branches()
+    public async Task User_status_and_branch_access_from_the_given_branches()
     {
         await using var app = await StartAsync();
         var user = new User { UserName = "ana", IsActive = true, DepartmentHospitalBranchIds = { 9 } };

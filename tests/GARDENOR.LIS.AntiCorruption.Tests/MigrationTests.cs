@@ -28,7 +28,7 @@ public class MigrationTests
     };
 
     [Fact]
-    public async Task J9_Host_and_each_found_tenant_are_migrated_and_seeded_a_shared_database_once_unknown_ids_skipped()
+    public async Task Host_and_each_found_tenant_are_migrated_and_seeded_a_shared_database_once_unknown_ids_skipped()
     {
         await using var app = await TestApplication.StartAsync<RecordingModule>(Tenants());
 

@@ -8,7 +8,7 @@ namespace GARDENOR.LIS.AntiCorruption.Tests;
 public class SystemUserContextTests
 {
     [Fact]
-    public async Task J21_Session_becomes_system_user_3_when_the_LIS_holds_it_and_stays_otherwise()
+    public async Task Session_becomes_system_user_3_when_the_LIS_holds_it_and_stays_otherwise()
     {
         await using var app = await TestApplication.StartAsync<AntiCorruptionDomainModule>();
         var session = app.Get<SessionUserDTO>();

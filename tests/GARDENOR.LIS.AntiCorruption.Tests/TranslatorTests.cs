@@ -17,7 +17,7 @@ namespace GARDENOR.LIS.AntiCorruption.Tests;
 public class TranslatorTests
 {
     [Fact]
-    public async Task J33_Branch_is_translated_for_create_and_edit_and_null_input_fails_localized()
+    public async Task Branch_is_translated_for_create_and_edit_and_null_input_fails_localized()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var translator = app.Get<IBranchTranslator>();
@@ -37,7 +37,7 @@ public class TranslatorTests
     }
 
     [Fact]
-    public async Task J34_Doctor_is_translated_and_a_status_other_than_success_fails_with_its_name()
+    public async Task Doctor_is_translated_and_a_status_other_than_success_fails_with_its_name()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var translator = app.Get<IDoctorTranslator>();
@@ -65,7 +65,7 @@ public class TranslatorTests
     }
 
     [Fact]
-    public async Task J35_Patient_mapped_short_circuits_new_gets_contacts_region_and_title_fallback_update_uses_mapping()
+    public async Task Patient_mapped_short_circuits_new_gets_contacts_region_and_title_fallback_update_uses_mapping()
     {
         await using var app = await StartWithPatientSettingsAsync("5");
         var translator = app.Get<IPatientTranslator>();
@@ -99,7 +99,7 @@ public class TranslatorTests
     }
 
     [Fact]
-    public async Task J35_Patient_fails_on_an_invalid_configured_region()
+    public async Task Patient_fails_on_an_invalid_configured_region()
     {
         await using var app = await StartWithPatientSettingsAsync("north");
 
@@ -109,7 +109,7 @@ public class TranslatorTests
     }
 
     [Fact]
-    public async Task J36_Service_is_translated_with_child_ids_and_the_session_user_on_create()
+    public async Task Service_is_translated_with_child_ids_and_the_session_user_on_create()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         app.Get<SessionUserDTO>().UserId = 7;
@@ -129,7 +129,7 @@ public class TranslatorTests
     }
 
     [Fact]
-    public async Task J37_User_create_mapped_and_new_and_update_needs_a_mapping()
+    public async Task User_create_mapped_and_new_and_update_needs_a_mapping()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var mapped = Guid.NewGuid();

@@ -25,7 +25,7 @@ public class VisitAdapterTests
         => app.Lis.VisitAnalysis.Where(x => x.VisitId == visitId).OrderBy(x => x.AnalysisId).ToList();
 
     [Fact]
-    public async Task J12_Create_visit_stores_visit_analyses_and_samples_and_writes_ids_back()
+    public async Task Create_visit_stores_visit_analyses_and_samples_and_writes_ids_back()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISCoreAdapter>();
@@ -53,7 +53,7 @@ public class VisitAdapterTests
     }
 
     [Fact]
-    public async Task J13_Add_analyses_recounts_and_adds_under_the_plan_keeping_the_payment_method()
+    public async Task Add_analyses_recounts_and_adds_under_the_plan_keeping_the_payment_method()
     {
         await using var app = await StartAsync();
         var visit = AddVisit(app, 10);
@@ -67,7 +67,7 @@ public class VisitAdapterTests
     }
 
     [Fact]
-    public async Task J14_Cancel_some_analyses_then_the_whole_order()
+    public async Task Cancel_some_analyses_then_the_whole_order()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISCoreAdapter>();
@@ -96,7 +96,7 @@ public class VisitAdapterTests
     }
 
     [Fact]
-    public async Task J15_Suspend_flags_only_the_given_analyses_and_fails_for_an_unknown_visit()
+    public async Task Suspend_flags_only_the_given_analyses_and_fails_for_an_unknown_visit()
     {
         await using var app = await StartAsync();
         var adapter = app.Get<ILISCoreAdapter>();
@@ -112,7 +112,7 @@ public class VisitAdapterTests
     }
 
     [Fact]
-    public async Task J16_Sample_ids_are_those_of_the_visit()
+    public async Task Sample_ids_are_those_of_the_visit()
     {
         await using var app = await StartAsync();
         app.Lis.Sample.AddNew(new Sample { VisitId = 1 });
@@ -123,7 +123,7 @@ public class VisitAdapterTests
     }
 
     [Fact]
-    public async Task J17_Time_log_of_the_visit_with_its_details_and_null_for_none()
+    public async Task Time_log_of_the_visit_with_its_details_and_null_for_none()
     {
         await using var app = await StartAsync();
         var logId = app.Lis.ResultTimeLog.AddNew(new ResultTimeLog { VisitId = 5, DelayTime = "00:30" });
@@ -139,7 +139,7 @@ public class VisitAdapterTests
     }
 
     [Fact]
-    public async Task J18_An_analysis_is_valid_only_with_a_live_price_in_the_plan()
+    public async Task An_analysis_is_valid_only_with_a_live_price_in_the_plan()
     {
         await using var app = await StartAsync();
         app.Lis.AnalysisPricePlan.AddNew(new AnalysisPricePlan { PricePlanId = 1, AnalysisId = 10 });
@@ -153,7 +153,7 @@ public class VisitAdapterTests
     }
 
     [Fact]
-    public async Task J19_Collect_money_adds_to_the_paid_amount_and_an_unknown_visit_fails()
+    public async Task Collect_money_adds_to_the_paid_amount_and_an_unknown_visit_fails()
     {
         await using var app = await StartAsync();
         var visit = AddVisit(app);
@@ -167,7 +167,7 @@ public class VisitAdapterTests
     }
 
     [Fact]
-    public async Task J20_Report_rows_per_test_of_the_chosen_analyses_with_stored_results()
+    public async Task Report_rows_per_test_of_the_chosen_analyses_with_stored_results()
     {
         await using var app = await StartAsync();
         var visit = AddVisit(app, 1, 2);

@@ -62,7 +62,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J38_External_order_becomes_a_visit_with_patient_doctor_analyses_branch_facility_plan_and_price()
+    public async Task External_order_becomes_a_visit_with_patient_doctor_analyses_branch_facility_plan_and_price()
     {
         await using var app = await StartSeededAsync();
         var mappedPatient = Guid.NewGuid();
@@ -93,7 +93,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J38_Order_is_refused_for_an_unpriced_analysis_and_for_an_unmapped_branch()
+    public async Task Order_is_refused_for_an_unpriced_analysis_and_for_an_unmapped_branch()
     {
         await using var app = await StartSeededAsync();
         app.Lis.Patient.AddNew(new Patient { HISCode = "P1" });
@@ -106,7 +106,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J39_Visit_result_gives_the_visit_id_and_code_and_fails_with_the_status_name()
+    public async Task Visit_result_gives_the_visit_id_and_code_and_fails_with_the_status_name()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var translator = app.Get<IVisitTranslator>();
@@ -119,7 +119,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J40_Cancel_request_for_some_services_or_the_whole_order_and_its_result()
+    public async Task Cancel_request_for_some_services_or_the_whole_order_and_its_result()
     {
         await using var app = await StartSeededAsync();
         await AddVisitAsync(app);
@@ -147,7 +147,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J41_Analyses_to_add_come_from_mappings_and_codes_and_a_code_with_an_id_gets_mapped()
+    public async Task Analyses_to_add_come_from_mappings_and_codes_and_a_code_with_an_id_gets_mapped()
     {
         await using var app = await StartSeededAsync();
         var newService = Guid.NewGuid();
@@ -161,7 +161,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J42_Suspend_request_gives_the_visit_and_analyses_and_refuses_missing_ids_codes_and_unknown_orders()
+    public async Task Suspend_request_gives_the_visit_and_analyses_and_refuses_missing_ids_codes_and_unknown_orders()
     {
         await using var app = await StartSeededAsync();
         await AddVisitAsync(app);
@@ -183,7 +183,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J43_Time_log_is_translated_with_its_details_and_a_missing_one_fails_localized()
+    public async Task Time_log_is_translated_with_its_details_and_a_missing_one_fails_localized()
     {
         await using var app = await TestApplication.StartMigratedAsync();
         var translator = app.Get<IVisitTranslator>();
@@ -205,7 +205,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J44_Price_plan_is_the_default_or_that_of_a_mapped_coverage_plan_with_fallback_to_the_default()
+    public async Task Price_plan_is_the_default_or_that_of_a_mapped_coverage_plan_with_fallback_to_the_default()
     {
         await using var app = await StartSeededAsync();
         app.Lis.PricePlan.AddNew(new PricePlan { Name = "Gold" });
@@ -229,7 +229,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J45_Services_are_checked_against_the_effective_price_plan_of_the_branch()
+    public async Task Services_are_checked_against_the_effective_price_plan_of_the_branch()
     {
         await using var app = await StartSeededAsync();
         var translator = app.Get<IVisitTranslator>();
@@ -244,7 +244,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J46_Service_code_is_found_as_an_analysis_id_or_fails_localized()
+    public async Task Service_code_is_found_as_an_analysis_id_or_fails_localized()
     {
         await using var app = await StartSeededAsync();
         var translator = app.Get<IVisitTranslator>();
@@ -255,7 +255,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J47_Money_to_collect_is_what_the_patient_still_owes()
+    public async Task Money_to_collect_is_what_the_patient_still_owes()
     {
         await using var app = await StartSeededAsync();
         await AddVisitAsync(app);
@@ -267,7 +267,7 @@ public class VisitTranslatorTests
     }
 
     [Fact]
-    public async Task J48_Print_request_by_order_code_then_report_rows_and_test_results_grouped_by_analysis()
+    public async Task Print_request_by_order_code_then_report_rows_and_test_results_grouped_by_analysis()
     {
         await using var app = await StartSeededAsync();
         await AddVisitAsync(app);
