@@ -50,9 +50,8 @@ namespace CureMedLISv2.Core.WebCore
                 return Task.FromResult<PrintDataDTO>(null);
 
             var rows =
-                from visitAnalysis in _store.VisitAnalysis
-                where visitAnalysis.VisitId == visit.VisitId && visitAnalysis.IsDeleted != 1
-                      && (analysisIds == null || analysisIds.Count == 0 || analysisIds.Contains(visitAnalysis.AnalysisId.ToString()))
+                from visitAnalysis in _store.LiveVisitAnalyses(visit.VisitId)
+                where (analysisIds == null || analysisIds.Count == 0 || analysisIds.Contains(visitAnalysis.AnalysisId.ToString()))
                 join analysis in _store.Analysis on visitAnalysis.AnalysisId equals analysis.AnalysisId
                 join analysisTest in _store.AnalysisTest on analysis.AnalysisId equals analysisTest.AnalysisId
                 join test in _store.Test on analysisTest.TestId equals test.TestId
@@ -359,7 +358,7 @@ namespace CureMedLISv2.Core.WebCore.Services
             visit.PaymentmethodId = paymentMethodId;
             foreach (var deleted in JsonSerializer.Deserialize<List<Dictionary<string, string>>>(deletedAnalyses))
             {
-                foreach (var row in LiveRows(visitId).Where(x => x.AnalysisId.ToString() == deleted["f1"]))
+                foreach (var row in _store.LiveVisitAnalyses(visitId).Where(x => x.AnalysisId.ToString() == deleted["f1"]))
                 {
                     row.IsDeleted = 1;
                     row.DeleteReason = deleted["f2"];
@@ -381,20 +380,17 @@ namespace CureMedLISv2.Core.WebCore.Services
 
             visit.IsCancelled = true;
             visit.CancelReason = cancelReason;
-            foreach (var row in LiveRows(visitId))
+            foreach (var row in _store.LiveVisitAnalyses(visitId))
                 row.IsDeleted = 1;
 
             return Task.FromResult(string.Empty);
         }
 
-        private List<VisitAnalysis> LiveRows(long visitId)
-            => _store.VisitAnalysis.Where(x => x.VisitId == visitId && x.IsDeleted != 1).ToList();
-
         private void AddOrRecount(long visitId, List<SelectedAnalysisWithCountDTO> selected)
         {
             foreach (var analysis in selected)
             {
-                var row = LiveRows(visitId).FirstOrDefault(x => x.AnalysisId == analysis.AnalysisId);
+                var row = _store.LiveVisitAnalyses(visitId).FirstOrDefault(x => x.AnalysisId == analysis.AnalysisId);
                 if (row != null)
                 {
                     row.AnalysisCount = analysis.AnalysisCount;
@@ -423,7 +419,7 @@ namespace CureMedLISv2.Core.WebCore.Services
         }
 
         public Task<List<VisitAnalysis>> GetVisitAnalysisDetailsByVisitId(long visitId)
-            => Task.FromResult(_store.VisitAnalysis.Where(x => x.VisitId == visitId && x.IsDeleted != 1).ToList());
+            => Task.FromResult(_store.LiveVisitAnalyses(visitId));
 
         public Task<List<int>> GetSampleIdsAsync(long visitId)
             => Task.FromResult(_store.Sample.Where(x => x.VisitId == visitId).Select(x => x.SampleId).ToList());
@@ -501,7 +497,7 @@ namespace CureMedLISv2.Core.WebCore.Services
             if (_store.Visit.All(x => x.VisitId != visitId))
                 return Task.FromResult(false);
 
-            foreach (var row in _store.VisitAnalysis.Where(x => x.VisitId == visitId && x.IsDeleted != 1 && analysisIds.Contains(x.AnalysisId)))
+            foreach (var row in _store.LiveVisitAnalyses(visitId).Where(x => analysisIds.Contains(x.AnalysisId)))
                 row.IsSuspended = true;
 
             return Task.FromResult(true);

@@ -68,6 +68,12 @@ namespace CureMedLISv2.Data.EntityService
         public LisTable<VisitTestResult> VisitTestResult { get; } = new();
         public LisTable<ResultTimeLog> ResultTimeLog { get; } = new();
         public LisTable<ResultTimeDetailsLog> ResultTimeDetailsLog { get; } = new();
+
+        /// <summary>
+        /// The visit's analysis rows that are not flagged deleted.
+        /// </summary>
+        public List<VisitAnalysis> LiveVisitAnalyses(long visitId)
+            => VisitAnalysis.Where(x => x.VisitId == visitId && x.IsDeleted != 1).ToList();
     }
 }
 

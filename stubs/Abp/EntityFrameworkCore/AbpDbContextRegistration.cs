@@ -19,8 +19,6 @@ public class AbpDbContextRegistrationOptions
 {
     public bool RegisterDefaultRepositories { get; private set; }
 
-    public bool IncludeAllEntities { get; private set; }
-
     /// <summary>
     /// Registers a repository per DbSet entity. This stand-in has no aggregate roots, so every entity
     /// gets one whether or not includeAllEntities is set.
@@ -28,7 +26,6 @@ public class AbpDbContextRegistrationOptions
     public AbpDbContextRegistrationOptions AddDefaultRepositories(bool includeAllEntities = false)
     {
         RegisterDefaultRepositories = true;
-        IncludeAllEntities = includeAllEntities;
         return this;
     }
 }
